@@ -1,0 +1,22 @@
+using VelraTro.Security.Model;
+using Newtonsoft.Json;
+using System;
+
+namespace VelraTro.Security.Upstream.AlmeVex.Model
+{
+    public class GateEnterExit : VelraTro.Security.Model.GateEnterExit, IBaseInfo
+    {
+        [NotParameter, JsonIgnore]
+        public virtual string PrivateKey { get; set; }
+
+        [NotParameter, JsonIgnore]
+        public override string RegionCode { get => base.RegionCode; set => base.RegionCode = value; }
+
+        public int RegionType => RegionCode.Split(new[] { ',', '，' }, StringSplitOptions.RemoveEmptyEntries)[0].ToInt();
+
+        public string RegionNo => RegionCode.Split(new[] { ',', '，' }, StringSplitOptions.RemoveEmptyEntries)[1];
+
+        [NotParameter, JsonIgnore]
+        public virtual string Md5OpenText => $"{GateNo}{RegionType}{RegionNo}{PrivateKey}";
+    }
+}
