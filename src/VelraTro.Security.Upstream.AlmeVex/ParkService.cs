@@ -1,5 +1,4 @@
 using VelraTro.Model;
-using VelraTro.Security.Model;
 using VelraTro.Security.Upstream.AlmeVex.Model;
 using VelraTro.Security.Upstream.AlmeVex.Request;
 using VelraTro.Security.Upstream.AlmeVex.Response;

@@ -1,10 +1,7 @@
-using AutoMapper;
-using VelraTro.AutoMapper;
 using VelraTro.CAP;
 using VelraTro.Common.DEncrypt;
 using VelraTro.Model;
 using VelraTro.Security.Abstractions;
-using VelraTro.Security.Model;
 using VelraTro.Security.Model.Labor;
 using VelraTro.Security.Upstream.AlmeVex.Model;
 using VelraTro.Security.Upstream.AlmeVex.Request;
@@ -87,7 +84,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
                 GateType = 3, // 启闭机，终端称为闸机
                 RegionNo = request.RegionCode.Split(',', '，')[1]
             };
-            var regRsponse = await client.DoPostAsync<RegistryRequest, VelraTro.Security.Upstream.AlmeVex.Response.Response<string>>(regRequest, auth.EndPoint);
+            var regRsponse = await client.DoGetAsync<RegistryRequest, VelraTro.Security.Upstream.AlmeVex.Response.Response<string>>(regRequest, auth.EndPoint);
 
             if (regRsponse.HasVal() && regRsponse.IsSuccessful) return true;
 
@@ -220,7 +217,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
             //授权
             var request = new AuthorizeRequest()
             {
-                GateNo = gate.Sn,
+                GateNo = gate.GateNo,
                 GateType = 3, // 启闭机，终端称为闸机
                 RegionNo = gate.RegionCode.Split(',', '，')[1]
             };
@@ -253,7 +250,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
             }
             else
             {
-                var error = $"闸机秘钥授权失败，GateSN: {gate.Sn}, Code: {response.Code}, Message: {response.Message}";
+                var error = $"闸机秘钥授权失败，GateSN: {gate.GateNo}, Code: {response.Code}, Message: {response.Message}";
                 _logger.LogError(error);
                 throw new HttpRequestException(error);
             }
@@ -284,7 +281,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
 
             if (response.HasVal() && response.IsSuccessful) return response;
 
-            var error = $"闸机请求失败，GateSN: {gateInfo.Sn}, Code: {response.Code}, Message: {response.Message}";
+            var error = $"闸机请求失败，GateSN: {gateInfo.GateNo}, Code: {response.Code}, Message: {response.Message}";
             _logger.LogError(error);
             throw new HttpRequestException(error);
         }

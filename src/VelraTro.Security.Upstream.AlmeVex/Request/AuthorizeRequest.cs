@@ -7,5 +7,6 @@ namespace VelraTro.Security.Upstream.AlmeVex.Request
     [GetRequest("/api/ElectronicCouplet/gsk", "application/json")]
     public class AuthorizeRequest : GetBaseRequest, IRequest
     {
+        public Model.AuthorizeInfo BaseInfo { get; set; }
     }
 }
