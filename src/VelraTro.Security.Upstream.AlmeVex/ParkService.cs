@@ -242,6 +242,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
         public async Task<bool> UpdateStatusAsync(PushParkStatusRequest request, AuthInfo auth)
         {
             var carOrGate = ConvertHelper.Convert<CarOrGateStatus>(request);
+            carOrGate.GateNo = request.Channel;
             carOrGate.PrivateKey = await GetPrivateKeyAsync(new GateInfo { GateNo = request.Channel, GateType = request.InOrOut, RegionCode = request.ProjectOutId }, auth.EndPoint);
 
             using var client = _clientFactory.CreateClient(ProviderName);
@@ -324,7 +325,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
             var response = await client.ExecuteAsyc<Response<string>>(apiRequest, JsonSettings, false);
 
             // 用户信息错误、密钥错误、非通讯只支持
-            if (response.HasVal() && response.IsSuccessful && (response.Code == "-100" || response.Code == "-200" || response.Code == "33"))
+            if (response.HasVal() && !response.IsSuccessful && (response.Code == "-100" || response.Code == "-200" || response.Code == "33"))
             {
                 baseInfo.PrivateKey = await GetPrivateKeyAsync(gateInfo, endPoint, true);
                 response = await client.ExecuteAsyc<Response<string>>(apiRequest, JsonSettings, false);

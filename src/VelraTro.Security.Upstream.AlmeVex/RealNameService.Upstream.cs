@@ -121,7 +121,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
 
             try
             {
-                var direction = item.Status % 2; // 偶数进，奇数出
+                var direction = item.Status % 2 + 1; // 偶数进，奇数出
 
                 // 推送进出场数据
                 var gateInfo = new GateInfo
