@@ -13,7 +13,7 @@ namespace VelraTro.Security.Upstream.AlmeVex.Example
     /// </summary>
     public static class Platform
     {
-        public const string ProviderName = "AlmeVex";
+        private const string ProviderName = "AlmeVex";
 
         /// <summary>
         /// 按设置构建服务：HttpClient 工厂、LocalCache、CAP 替身、日志，IWebHostEnvironment 的内容根目录为当前目录

@@ -16,7 +16,7 @@ namespace VelraTro.Security.Abstractions
         /// <summary>
         /// 考勤推送结果的消息主题
         /// </summary>
-        public const string AttendResultTopic = "VelraTro.Security.RealName.AttendResult";
+        private const string AttendResultTopic = "VelraTro.Security.RealName.AttendResult";
 
         private readonly ICapPublisher _capPublisher;
 

@@ -6,7 +6,7 @@ namespace VelraTro
     /// <summary>
     /// 接口请求：路径、内容类型与请求方式
     /// </summary>
-    [AttributeUsage(AttributeTargets.Class, Inherited = true)]
+    [AttributeUsage(AttributeTargets.Class)]
     public abstract class RequestAttribute : Attribute
     {
         protected RequestAttribute(string path, string contentType)
