@@ -264,7 +264,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
 
         private async Task<string> GetPrivateKeyAsync(GateInfo gate, string endPoint, bool isNewGet = false)
         {
-            var cacheKey = $"GetPrivateKeyAsync:gateNo={gate.GateNo}";
+            var cacheKey = $"GetPrivateKeyAsync:channel={gate.RegionCode}{gate.GateNo}&action=channel{gate.GateType}";
 
             if (!isNewGet)
             {

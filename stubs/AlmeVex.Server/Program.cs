@@ -1,5 +1,5 @@
 // 替身：AlmeVex 平台 HTTP 接口的替身（真实平台在此无法获得），只在回环地址上监听。
-// 登记闸机、颁发秘钥、按 BaseInfo 的字段与已颁发的秘钥校验 Md5Info，接受的记录保存在内存中并逐行打印。
+// 登记闸机、颁发秘钥、按 BaseInfo 的字段与颁发给该记录闸机的秘钥校验 Md5Info，接受的记录保存在内存中并逐行打印。
 // 启动：dotnet run --project stubs/AlmeVex.Server --urls http://127.0.0.1:5080 --AlmeVex:AuthKey=<授权码>
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
@@ -27,9 +27,9 @@ public class AlmeVexServer
     public ConcurrentDictionary<string, string> Gates { get; } = new();
 
     /// <summary>
-    /// 已颁发的秘钥
+    /// 已颁发的秘钥 → 颁发给的通道：停车场为 Channel（工地区域编码 + 闸机编号），闸机为区域编号 + 闸机编号
     /// </summary>
-    public ConcurrentDictionary<string, bool> Keys { get; } = new();
+    public ConcurrentDictionary<string, string> Keys { get; } = new();
 
     /// <summary>
     /// 接受的记录，Route 为接口名，照片只记字节数 ImgBytes
@@ -57,7 +57,7 @@ public class AlmeVexServer
             if (http.Query.ContainsKey("AuthKey"))
             {
                 if (http.Query["AuthKey"] != authKey) return Answer("-100", "授权码错误");
-                Keys[key] = true;
+                Keys[key] = http.Query["Channel"].ToString();
                 using var aes = Aes.Create();
                 aes.Key = MD5.HashData(Encoding.UTF8.GetBytes(authKey));
                 var encrypted = Convert.ToBase64String(aes.EncryptEcb(Encoding.UTF8.GetBytes(key), PaddingMode.PKCS7));
@@ -65,7 +65,7 @@ public class AlmeVexServer
             }
 
             if (!Gates.ContainsKey(http.Query["GateNo"].ToString())) return Answer("-1", "闸机未登记");
-            Keys[key] = true;
+            Keys[key] = $"{http.Query["RegionNo"]}{http.Query["GateNo"]}";
             return Answer("0", "成功", key);
         });
 
@@ -78,7 +78,7 @@ public class AlmeVexServer
     }
 
     /// <summary>
-    /// 签名接口：明文为 BaseInfo 的各字段依次相连，Md5Info 须为明文加一个已颁发秘钥的大写 MD5
+    /// 签名接口：明文为 BaseInfo 的各字段依次相连，Md5Info 须为明文加一个秘钥的大写 MD5，该秘钥颁发给的通道以记录的区域编号 + 闸机编号结尾
     /// </summary>
     private void Signed(string route, params string[] fields)
     {
@@ -88,7 +88,8 @@ public class AlmeVexServer
             var info = body["BaseInfo"].AsObject();
             var openText = string.Concat(fields.Select(x => info[x]?.ToString()));
             var md5Info = body["Md5Info"]?.ToString();
-            if (!Keys.Keys.Any(key => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(openText + key))) == md5Info))
+            var gate = $"{info["RegionNo"]}{info["GateNo"]}";
+            if (!Keys.Any(x => x.Value.EndsWith(gate) && Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(openText + x.Key))) == md5Info))
                 return Answer("-200", "签名错误");
 
             if (info.Remove("ImgData", out var img))

@@ -58,6 +58,20 @@ namespace VelraTro.Security.Upstream.AlmeVex.Tests
         }
 
         [Fact]
+        public async Task ParkKeepsEachRegionsKeyForSameGateNumber()
+        {
+            var park = Park;
+
+            foreach (var region in new[] { "1,P001", "1,P002", "1,P001" })
+            {
+                var vehicle = Vehicle(FacilityType.Entrance);
+                vehicle.ProjectOutId = region;
+                Assert.True((await park.PushVehicleAsync(vehicle, _auth)).IsSuccessful);
+            }
+            Assert.Equal(2, _server.Keys.Count);
+        }
+
+        [Fact]
         public async Task ParkPushesGateStatusWithItsGate()
         {
             var status = new PushParkStatusRequest { Channel = "G1", InOrOut = FacilityType.Entrance, ProjectOutId = "1,P001", Status = 1, UpdateTime = DateTime.Now };
