@@ -308,14 +308,14 @@ namespace VelraTro.Security.Upstream.AlmeVex
             return null;
         }
 
-        private async Task<Response<string>> RequestServerAsync<TReques, TBaseInfo>(TBaseInfo baseInfo, GateInfo gateInfo, string endPoint)
-            where TReques : PostBaseRequest<TBaseInfo>
+        private async Task<Response<string>> RequestServerAsync<TRequest, TBaseInfo>(TBaseInfo baseInfo, GateInfo gateInfo, string endPoint)
+            where TRequest : PostBaseRequest<TBaseInfo>
             where TBaseInfo : IBaseInfo
         {
             baseInfo.PrivateKey = await GetPrivateKeyAsync(gateInfo, endPoint);
 
             using var client = _clientFactory.CreateClient(ProviderName);
-            var apiRequest = new StandardPostRequest<TReques, TBaseInfo>
+            var apiRequest = new StandardPostRequest<TRequest, TBaseInfo>
             {
                 EndPointBaseUri = new Uri(endPoint),
                 BaseInfo = baseInfo,

@@ -259,17 +259,17 @@ namespace VelraTro.Security.Upstream.AlmeVex
         /// <summary>
         /// 请求服务器
         /// </summary>
-        /// <typeparam name="TReques"></typeparam>
+        /// <typeparam name="TRequest"></typeparam>
         /// <typeparam name="TBaseInfo"></typeparam>
         /// <param name="baseInfo"></param>
         /// <param name="gateInfo"></param>
         /// <param name="endPoint"></param>
         /// <returns></returns>
-        private async Task<Response<string>> RequestServerAsync<TReques, TBaseInfo>(TBaseInfo baseInfo, GateInfo gateInfo, string endPoint)
-            where TReques : PostBaseRequest<TBaseInfo>
+        private async Task<Response<string>> RequestServerAsync<TRequest, TBaseInfo>(TBaseInfo baseInfo, GateInfo gateInfo, string endPoint)
+            where TRequest : PostBaseRequest<TBaseInfo>
             where TBaseInfo : IBaseInfo
         {
-            var request = Activator.CreateInstance<TReques>();
+            var request = Activator.CreateInstance<TRequest>();
             request.BaseInfo = baseInfo;
 
             // 授权
@@ -277,7 +277,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
 
             baseInfo.PrivateKey = privateKey;
             var client = _clientFactory.CreateClient(gateInfo.RegionCode);
-            var response = await client.DoPostAsync<TReques, Response<string>>(request, endPoint);
+            var response = await client.DoPostAsync<TRequest, Response<string>>(request, endPoint);
 
             if (response.HasVal() && response.IsSuccessful) return response;
 

@@ -4,15 +4,15 @@ using System.ComponentModel;
 namespace VelraTro.Security.Upstream.AlmeVex.Request
 {
     /// <summary>
-    /// 发送到 TReques 所标注的接口
+    /// 发送到 TRequest 所标注的接口
     /// </summary>
-    public class StandardPostRequest<TReques, TBaseInfo> : PostBaseRequest<TBaseInfo>
-        where TReques : PostBaseRequest<TBaseInfo>
+    public class StandardPostRequest<TRequest, TBaseInfo> : PostBaseRequest<TBaseInfo>
+        where TRequest : PostBaseRequest<TBaseInfo>
         where TBaseInfo : IBaseInfo
     {
         static StandardPostRequest()
         {
-            TypeDescriptor.AddAttributes(typeof(StandardPostRequest<TReques, TBaseInfo>), System.Attribute.GetCustomAttributes(typeof(TReques), typeof(PostRequestAttribute)));
+            TypeDescriptor.AddAttributes(typeof(StandardPostRequest<TRequest, TBaseInfo>), System.Attribute.GetCustomAttributes(typeof(TRequest), typeof(PostRequestAttribute)));
         }
     }
 }
