@@ -151,18 +151,18 @@ namespace VelraTro.Security.Upstream.AlmeVex
                         LiftTime = request.LiftTime,
                     };
 
-                    var response1 = await RequestServerAsync<CarEntranceRequest, CarEntrance>(entrance, gate, auth.EndPoint);
-                    if (response1 is null) return result;
-                    if (response1.HasVal() && response1.IsSuccessful)
+                    var response = await RequestServerAsync<CarEntranceRequest, CarEntrance>(entrance, gate, auth.EndPoint);
+                    if (response is null) return result;
+                    if (response.HasVal() && response.IsSuccessful)
                     {
-                        result.Code = response1.Code;
-                        result.Message = response1.Message;
+                        result.Code = response.Code;
+                        result.Message = response.Message;
                         result.IsSuccessful = true;
                     }
                     else
                     {
-                        result.Code = response1.Code;
-                        result.Message = response1.Message;
+                        result.Code = response.Code;
+                        result.Message = response.Message;
                         result.IsSuccessful = false;
                         return result;
                     }
@@ -182,18 +182,18 @@ namespace VelraTro.Security.Upstream.AlmeVex
                         LiftTime = request.LiftTime,
                     };
 
-                    var response2 = await RequestServerAsync<CarExitRequest, CarExit>(exit, gate, auth.EndPoint);
-                    if (response2 is null) return result;
-                    if (response2.HasVal() && response2.IsSuccessful)
+                    var response = await RequestServerAsync<CarExitRequest, CarExit>(exit, gate, auth.EndPoint);
+                    if (response is null) return result;
+                    if (response.HasVal() && response.IsSuccessful)
                     {
-                        result.Code = response2.Code;
-                        result.Message = response2.Message;
+                        result.Code = response.Code;
+                        result.Message = response.Message;
                         result.IsSuccessful = true;
                     }
                     else
                     {
-                        result.Code = response2.Code;
-                        result.Message = response2.Message;
+                        result.Code = response.Code;
+                        result.Message = response.Message;
                         result.IsSuccessful = false;
                         return result;
                     }
@@ -213,8 +213,8 @@ namespace VelraTro.Security.Upstream.AlmeVex
                         TakeTime = request.LiftTime
                     };
 
-                    var response3 = await RequestServerAsync<CarOrGatePhotoRequest, CarOrGatePhoto>(carImage, gate, auth.EndPoint);
-                    if (response3.HasVal() && !response3.IsSuccessful) result.Message = string.Concat("上传车头照片：", response3.Message);
+                    var response = await RequestServerAsync<CarOrGatePhotoRequest, CarOrGatePhoto>(carImage, gate, auth.EndPoint);
+                    if (response.HasVal() && !response.IsSuccessful) result.Message = string.Concat("上传车头照片：", response.Message);
                 }
 
                 // 上传车身照片
@@ -231,8 +231,8 @@ namespace VelraTro.Security.Upstream.AlmeVex
                         TakeTime = request.LiftTime
                     };
 
-                    var response4 = await RequestServerAsync<CarOrGatePhotoRequest, CarOrGatePhoto>(carImage, gate, auth.EndPoint);
-                    if (response4.HasVal() && !response4.IsSuccessful) result.Message = string.Concat("上传车身照片：", response4.Message);
+                    var response = await RequestServerAsync<CarOrGatePhotoRequest, CarOrGatePhoto>(carImage, gate, auth.EndPoint);
+                    if (response.HasVal() && !response.IsSuccessful) result.Message = string.Concat("上传车身照片：", response.Message);
                 }
             }
 
@@ -273,14 +273,14 @@ namespace VelraTro.Security.Upstream.AlmeVex
             }
 
             var gateNo = $"{gate.RegionCode}{gate.GateNo}";
-            var timeSpan = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById("Asia/Shanghai"));
+            var now = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById("Asia/Shanghai"));
 
             var authInfo = new AuthorizeInfo
             {
                 Channel = gateNo,
                 Action = $"channel{gate.GateType}",
                 AuthKey = GateSearch.AuthKey,
-                Time = timeSpan
+                Time = now
             };
 
             using var client = _clientFactory.CreateClient(ProviderName);
@@ -357,28 +357,28 @@ namespace VelraTro.Security.Upstream.AlmeVex
 
         private int GetColor(int color)
         {
-            int _color = 9;
+            int plateColor = 9;
 
             switch (color)
             {
                 /// <summary>
                 /// 蓝色
                 /// </summary>
-                case 1: _color = 1; break;
+                case 1: plateColor = 1; break;
 
                 /// <summary>
                 /// 黄色
                 /// </summary>
-                case 2: _color = 2; break;
+                case 2: plateColor = 2; break;
 
                 /// <summary>
                 /// 绿色
                 /// </summary>
-                case 4: _color = 3; break;
+                case 4: plateColor = 3; break;
 
-                default: _color = 9; break;
+                default: plateColor = 9; break;
             }
-            return _color;
+            return plateColor;
         }
 
         #endregion Private

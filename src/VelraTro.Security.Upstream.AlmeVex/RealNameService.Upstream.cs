@@ -84,11 +84,11 @@ namespace VelraTro.Security.Upstream.AlmeVex
                 GateType = 3, // 启闭机，终端称为闸机
                 RegionNo = request.RegionCode.Split(',', '，')[1]
             };
-            var regRsponse = await client.DoGetAsync<RegistryRequest, VelraTro.Security.Upstream.AlmeVex.Response.Response<string>>(regRequest, auth.EndPoint);
+            var regResponse = await client.DoGetAsync<RegistryRequest, VelraTro.Security.Upstream.AlmeVex.Response.Response<string>>(regRequest, auth.EndPoint);
 
-            if (regRsponse.HasVal() && regRsponse.IsSuccessful) return true;
+            if (regResponse.HasVal() && regResponse.IsSuccessful) return true;
 
-            var error = $"登记工点错误。IP: {request.EngineeringUri}, Code: {regRsponse.Code}, Message: {regRsponse.Message}";
+            var error = $"登记工点错误。IP: {request.EngineeringUri}, Code: {regResponse.Code}, Message: {regResponse.Message}";
             _logger.LogError(error);
             throw new HttpRequestException(error);
         }
