@@ -74,19 +74,6 @@ namespace VelraTro.Security.Upstream.AlmeVex
         public async Task<bool> BindDeviceAsync(BindDeviceRequest request, AuthInfo auth)
         {
             var result = false;
-            var seri = new string[]
-            {
-                request.ProjectNumber,
-                request.ProjectOutId,
-                request.Floor,
-                request.TenantNumber,
-                request.SystemCode,
-                request.SystemCode2,
-                request.Channel,
-                request.IP,
-                request.ChannelOutId,
-                request.EndPointId,
-            };
 
             B_Park_Info_Entity parkInfo = new B_Park_Info_Entity
             {
@@ -255,7 +242,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
             };
             var response = await client.ExecuteAsyc<Response<string>>(apiRequest, JsonSettings, false);
 
-            return response.HasVal() && response.IsSuccessful ? true : false;
+            return response.HasVal() && response.IsSuccessful;
         }
 
         #endregion Public
@@ -300,7 +287,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
                 {
                     var data = resp.Data.Authorize;
                     var prv = await Kit.DecryptAsync(data);
-                    bool result = _cache.Set(cacheKey, prv);
+                    _cache.Set(cacheKey, prv);
                     return prv;
                 }
             }

@@ -84,7 +84,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
                 GateType = 3, // 启闭机，终端称为闸机
                 RegionNo = request.RegionCode.Split(',', '，')[1]
             };
-            var regResponse = await client.DoGetAsync<RegistryRequest, VelraTro.Security.Upstream.AlmeVex.Response.Response<string>>(regRequest, auth.EndPoint);
+            var regResponse = await client.DoGetAsync<RegistryRequest, Response<string>>(regRequest, auth.EndPoint);
 
             if (regResponse.HasVal() && regResponse.IsSuccessful) return true;
 
@@ -273,9 +273,7 @@ namespace VelraTro.Security.Upstream.AlmeVex
             request.BaseInfo = baseInfo;
 
             // 授权
-            var privateKey = await GetPrivateKeyAsync(gateInfo, endPoint);
-
-            baseInfo.PrivateKey = privateKey;
+            baseInfo.PrivateKey = await GetPrivateKeyAsync(gateInfo, endPoint);
             var client = _clientFactory.CreateClient(gateInfo.RegionCode);
             var response = await client.DoPostAsync<TRequest, Response<string>>(request, endPoint);
 
